@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+namespace Calrevel.Deals.Data
+{
+    /// <summary>
+    /// Read-only view that only this assembly can create.
+    /// </summary>
+    [Serializable]
+    public class TicketTypeCollection : ReadOnlyCollection<TicketType>
+    {
+        internal TicketTypeCollection(IList<TicketType> ticketTypes)
+            : base(ticketTypes)
+        {
+        }
+    }
+}
