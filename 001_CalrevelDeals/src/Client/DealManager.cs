@@ -152,9 +152,9 @@ namespace Calrevel.Deals.Client
                     // Each deal type gets its own groups and ticket lists. The ticket list is
                     // filled from the second result set and the group list from the third, after
                     // the DealType holds a reference to them.
-                    List<Group> groups = new List<Group>();
+                    List<Group> dealGroups = new List<Group>();
                     List<TicketType> ticketsFromDb = new List<TicketType>();
-                    DealType deal = new DealType(dataReader, ticketsFromDb, groups);
+                    DealType deal = new DealType(dataReader, ticketsFromDb, dealGroups);
 
                     // Only season pass and ticket upgrade deals collect ticket types. Rows in the
                     // second result set for any other deal code are skipped.
@@ -166,7 +166,7 @@ namespace Calrevel.Deals.Client
                     }
 
                     deals.Add(deal.Code, deal);
-                    groupIndex.Add(deal.Code, groups);
+                    groupIndex.Add(deal.Code, dealGroups);
                 }
 
                 // Retrieve the ticket type details
@@ -1155,7 +1155,7 @@ namespace Calrevel.Deals.Client
                 {
                     foreach (Component component in group.Components)
                     {
-                        if (component.DiscountType != DiscountType.None)
+                        if (component.DiscountType != DeductionType.None)
                         {
                             args.QuantityRequired += 1;
                             break;

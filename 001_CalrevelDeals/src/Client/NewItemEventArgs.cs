@@ -1,6 +1,7 @@
 using System.ComponentModel;
 
 using Calrevel.Deals.Data;
+using Component = Calrevel.Deals.Data.Component;
 
 namespace Calrevel.Deals.Client
 {

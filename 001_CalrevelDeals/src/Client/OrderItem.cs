@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 
 using Calrevel.Deals.Data;
+using Component = Calrevel.Deals.Data.Component;
 
 namespace Calrevel.Deals.Client
 {
@@ -111,10 +112,13 @@ namespace Calrevel.Deals.Client
         }
 
         /// <summary>
-        /// This auto-property is separate from m_ReportCode, which the Component setter fills;
-        /// setting one does not change the other.
+        /// The report code of the item's component, filled by the Component setter.
         /// </summary>
-        public string ReportCode { get; set;}
+        public string ReportCode
+        {
+            get { return m_ReportCode; }
+            set { m_ReportCode = value; }
+        }
 
         public bool FirstItem
         {

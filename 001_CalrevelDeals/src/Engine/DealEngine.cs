@@ -679,7 +679,7 @@ namespace Calrevel.Deals.Engine
 
         private bool IsCurrentDealSetBetter(ref DealTotals totals)
         {
-            if (m_CalculationMethod == CalculationMethod.Cheapest)
+            if (m_CalculationMethod == CalculationMethod.HighestSavings)
             {
                 // In the cheapest mode a set replaces the stored one only if it is cheaper, or
                 // equally priced with fewer season passes, or if nothing is stored yet.
@@ -1179,12 +1179,12 @@ namespace Calrevel.Deals.Engine
                 }
 
                 // Because capacity only grows, once there are too few items no later capacity can
-                // succeed, so the method returns, though the cleanup at the end is skipped.
+                // succeed, so the loop ends and the cleanup at the end runs.
                 if (capacity > availableItems)
                 {
                     // We'll break out here, because we'll never have
                     // enough source items to fill the bucket
-                    return;
+                    break;
                 }
 
                 // Now we iterate over the sources in capacity sized chunks
@@ -1305,7 +1305,7 @@ namespace Calrevel.Deals.Engine
                                     break;
                                 }
                             }
-                            else if (deal.SeasonPass && sourceItemK.SeasonPassMatch(bucketItem.SourceItem))
+                            else if (deal.SeasonPass && !sourceItemK.SeasonPassMatch(bucketItem.SourceItem))
                             {
                                 isValid = false;
                                 break;
@@ -1354,6 +1354,12 @@ namespace Calrevel.Deals.Engine
                         m--;
                     }
                 }
+
+                // Free this capacity's items before the next capacity is filled
+                for (int k = 0; k < capacity; k++)
+                {
+                    tempTargetItems[k].DetachOrderItem();
+                }
             }
 
             // Clean up the stored items
@@ -1399,7 +1405,7 @@ namespace Calrevel.Deals.Engine
                         // length becomes the maximum and its oldest item is dropped, keeping a
                         // sliding window of cheaper items.
                         maximumItemCount = itemCount;
-                        sum -= tempItems[k - maximumItemCount].SourceItem.SellingPrice;
+                        sum -= tempItems[k - maximumItemCount + 1].SourceItem.SellingPrice;
                     }
                 }
                 else if (sum >= minimumValueRequired)
