@@ -129,10 +129,10 @@ namespace Calrevel.Tests
         /// <summary>
         /// A group of min to max tickets of any film.
         /// </summary>
-        public DealData Ticket(string code, int groupId, int min, int max, int promoType, decimal value, params object[] values)
+        public DealData Ticket(string code, int groupId, int min, int max, int promoType, decimal value)
         {
             return Component(code, groupId, 0, Price(promoType, value,
-                Concat(values, "PromotionDG_strType", "T", "PromotionDG_intMinimumRequired", min, "PromotionDG_intMaximumAvailable", max)));
+                "PromotionDG_strType", "T", "PromotionDG_intMinimumRequired", min, "PromotionDG_intMaximumAvailable", max));
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace Calrevel.Tests
                 "PromotionDG_strRequiresMinimumSpend", flag, "PromotionDG_curMinimumSpend", spend));
         }
 
-        static object[] Concat(object[] first, params object[] second)
+        public static object[] Concat(object[] first, params object[] second)
         {
             object[] all = new object[first.Length + second.Length];
             first.CopyTo(all, 0);

@@ -15,9 +15,6 @@ namespace Calrevel.Tests
         public readonly int Number = ++s_Next;
         public Deal Deal;
         public decimal? Price;
-        public bool Package;
-        public bool Valid = true;
-        public Line Parent;
         public readonly List<string> Available = new List<string>();
         public readonly List<ClientData> Updates = new List<ClientData>();
 
@@ -36,13 +33,12 @@ namespace Calrevel.Tests
             return (Line)item.Binding;
         }
 
-        public bool PackageItem { get { return Package; } }
-        public bool ValidForDeals { get { return Valid; } }
+        public bool PackageItem { get { return false; } }
+        public bool ValidForDeals { get { return true; } }
 
         public bool ParentOrChild(IClientBinding other)
         {
-            Line line = (Line)other;
-            return line.Parent == this || Parent == line;
+            return false;
         }
 
         public void ClearAvailableDeals()
