@@ -92,8 +92,7 @@ namespace Calrevel.Tests
         }
 
         /// <summary>
-        /// A quantity group (min and max) unless the values give a spend; componentId 0 makes a
-        /// ticket component.
+        /// One component row of the group; componentId 0 makes a ticket component.
         /// </summary>
         public DealData Component(string code, int groupId, int componentId, params object[] values)
         {
