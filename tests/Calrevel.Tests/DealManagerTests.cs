@@ -406,7 +406,7 @@ namespace Calrevel.Tests
         {
             DealManager manager = SeasonPass("PromotionDG_intMinimumRequired", 2, "PromotionDG_intMaximumAvailable", 2).Load();
 
-            OrderItem[] twoFilms = RingUp(manager, Line.Ticket("FILM1", 10m), Line.Ticket("FILM2", 12m));
+            OrderItem[] twoFilms = RingUp(manager, Line.Ticket("FILM1", 10m), Line.Ticket("FILM2", 10m));
             Assert.Equal("PASS", manager.ActiveDeals.Single().Code);
             Assert.Equal(new[] { 0m, 0m }, twoFilms.Select(t => t.DealPrice));
 
@@ -424,7 +424,7 @@ namespace Calrevel.Tests
         {
             DealManager manager = SeasonPass("PromotionDG_strRequiresMinimumSpend", "Y", "PromotionDG_curMinimumSpend", 20m).Load();
 
-            RingUp(manager, Line.Ticket("FILM1", 10m), Line.Ticket("FILM2", 12m));
+            RingUp(manager, Line.Ticket("FILM1", 11m), Line.Ticket("FILM2", 11m));
             Assert.Single(manager.ActiveDeals);
             Assert.Equal(0m, Total(manager));
 

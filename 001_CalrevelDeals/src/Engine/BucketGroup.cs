@@ -126,7 +126,7 @@ namespace Calrevel.Deals.Engine
                     TicketComponent ticketComponent = component as TicketComponent;
                     if (ticketComponent != null)
                     {
-                        if (targetBucket.ContainsFilm(ticketComponent))
+                        if (targetBucket.ContainsFilm(item))
                             return null;
                     }
                 }

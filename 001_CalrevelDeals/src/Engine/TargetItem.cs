@@ -184,12 +184,13 @@ namespace Calrevel.Deals.Engine
             return ReferenceEquals(component, otherComponent) || component.EquivalentTo(otherComponent);
         }
 
-        public bool ContainsFilm(TicketComponent component)
+        public bool ContainsFilm(SourceItem item)
         {
+            TicketData ticketData = (TicketData)item.ToOrderItem().Source;
             foreach (BucketItem otherItem in m_Items)
             {
-                TicketComponent ticketComponent = otherItem.Component as TicketComponent;
-                if (ticketComponent != null && ticketComponent.FilmCode == component.FilmCode)
+                TicketData otherTicketData = otherItem.SourceItem.ToOrderItem().Source as TicketData;
+                if (otherTicketData != null && otherTicketData.FilmCode == ticketData.FilmCode)
                 {
                     return true;
                 }
