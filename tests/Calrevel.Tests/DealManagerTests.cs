@@ -100,6 +100,10 @@ namespace Calrevel.Tests
             Assert.False(manager.AddItem(popcorn));
             Assert.False(manager.AddItem(null));
             Assert.Equal(2, manager.AvailableItems.Count);
+
+            DealManager unloaded = new DealManager();
+            Assert.True(unloaded.AddItem(Line.Ticket("FILM", 10m)));
+            Assert.Empty(unloaded.ActiveDeals);
         }
     
         [Theory]

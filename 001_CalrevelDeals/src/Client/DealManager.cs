@@ -34,7 +34,7 @@ namespace Calrevel.Deals.Client
 
         /// <summary>
         /// Serialised, unlike the order state, so loaded deal types survive a round trip. It stays
-        /// null until LoadDealTypes runs, and ApplyDeals reads its Count without a null check.
+        /// empty until LoadDealTypes runs.
         /// </summary>
         DealTypeCollection m_DealTypes;
 
@@ -55,6 +55,7 @@ namespace Calrevel.Deals.Client
             m_ActiveDeals = new DealCollection(m_Deals);
 
             m_RequiredDeals= new List<VoucherDealType>();
+            m_DealTypes = new DealTypeCollection(new List<DealType>());
         }
 
         #endregion
